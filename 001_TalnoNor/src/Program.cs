@@ -42,7 +42,7 @@ namespace TalnoNor
             {
                 Log.FileName = FileName;
             }
-            Log.WriteLog(LogMode.Info, Message);
+            Log.WriteLog(LogMode.INFO, Message);
         }
 
         public static void WriteLog(Log.Mode.LogMode Mode, string Message, int lineNumber = 0, string caller = null)
@@ -80,10 +80,10 @@ namespace TalnoNor
         {
             try
             {
-                WriteLog(LogMode.Debug, "Signing program actived");
+                WriteLog(LogMode.DEBUG, "Signing program actived");
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
-                WriteLog(LogMode.Debug, "image loading");
+                WriteLog(LogMode.DEBUG, "image loading");
                 String ImageData, Data, Path = @"C:\tmp";
                 StreamWriter sw, sw1;
                 string Size;
@@ -97,7 +97,7 @@ namespace TalnoNor
                 Sr = new StreamReader(Path + @"\Image.txt");
                 if (Sr == null)
                 {
-                    WriteLog(LogMode.Debug, "Image buffer not found");
+                    WriteLog(LogMode.DEBUG, "Image buffer not found");
                     Data = "{\"MaxPressure\":\"Error";
                     Data += "\",\"SignatureImage\":";
                     Data += "\"Error\"";
@@ -105,11 +105,11 @@ namespace TalnoNor
                     Data += "\"Error\"}";
                     try
                     {
-                        WriteLog(LogMode.Debug, "returning error msg");
+                        WriteLog(LogMode.DEBUG, "returning error msg");
                         sw = new StreamWriter(Path + @"\Data.txt");
                         if (sw == null)
                         {
-                            WriteLog(LogMode.Error, "returning error msg fail (Read buffer)");
+                            WriteLog(LogMode.ERROR, "returning error msg fail (Read buffer)");
                             return;
                         }
                         sw.Flush();
@@ -120,7 +120,7 @@ namespace TalnoNor
                         sw1 = new StreamWriter(Path + @"\Size.txt");
                         if (sw1 == null)
                         {
-                            WriteLog(LogMode.Error, "returning error fail (Read buffer)");
+                            WriteLog(LogMode.ERROR, "returning error fail (Read buffer)");
                             return;
                         }
                         sw1.Flush();
@@ -132,12 +132,12 @@ namespace TalnoNor
                     }
                     catch (TimeoutException ex)
                     {
-                        WriteLog(LogMode.Debug, "write error msg time out");
+                        WriteLog(LogMode.DEBUG, "write error msg time out");
                         MessageBox.Show("作業逾時");
                     }
                     return;
                 }
-                WriteLog(LogMode.Debug, "image loaded!");
+                WriteLog(LogMode.DEBUG, "image loaded!");
                 ImageData = Sr.ReadLine();
                 Sr.Close();
                 Sr.Dispose();
@@ -155,7 +155,7 @@ namespace TalnoNor
                         sw = new StreamWriter(Path + @"\Data.txt");
                         if (sw == null)
                         {
-                            WriteLog(LogMode.Debug, "returning error msg fail (DetectDevice)");
+                            WriteLog(LogMode.DEBUG, "returning error msg fail (DetectDevice)");
                             return;
                         }
                         sw.Flush();
@@ -166,7 +166,7 @@ namespace TalnoNor
                         sw1 = new StreamWriter(Path + @"\Size.txt");
                         if (sw1 == null)
                         {
-                            WriteLog(LogMode.Debug, "returning error fail (DetectDevice)");
+                            WriteLog(LogMode.DEBUG, "returning error fail (DetectDevice)");
                             return;
                         }
                         sw1.Flush();
@@ -178,14 +178,14 @@ namespace TalnoNor
                     }
                     catch (TimeoutException ex)
                     {
-                        WriteLog(LogMode.Debug, "write error msg time out");
+                        WriteLog(LogMode.DEBUG, "write error msg time out");
                         MessageBox.Show("作業逾時");
                     }
                 }
             }
             catch (TimeoutException ex)
             {
-                WriteLog(LogMode.Debug, "write error msg time out");
+                WriteLog(LogMode.DEBUG, "write error msg time out");
                 MessageBox.Show("作業逾時");
             }
             catch (Exception ex)
@@ -197,9 +197,9 @@ namespace TalnoNor
                 }
                 foreach (string f in Directory.GetFileSystemEntries(Path))
                 {
-                    WriteLog(LogMode.Debug, "Contain File: " + f);
+                    WriteLog(LogMode.DEBUG, "Contain File: " + f);
                 }
-                WriteLog(LogMode.Debug, "Exception msg" + ex.ToString());
+                WriteLog(LogMode.DEBUG, "Exception msg" + ex.ToString());
                 MessageBox.Show("資料傳輸有誤，請檢查網路連線。\nerror code: 5001 \n" + ex.ToString());
                 String Data = "{\"MaxPressure\":\"Error";
                 Data += "\",\"SignatureImage\":";
@@ -215,7 +215,7 @@ namespace TalnoNor
                     sw = new StreamWriter(Path + @"\Data.txt");
                     if (sw == null)
                     {
-                        WriteLog(LogMode.Debug, "returning error msg fail (Exception)");
+                        WriteLog(LogMode.DEBUG, "returning error msg fail (Exception)");
                         return;
                     }
                     sw.Flush();
@@ -226,7 +226,7 @@ namespace TalnoNor
                     sw1 = new StreamWriter(Path + @"\Size.txt");
                     if (sw1 == null)
                     {
-                        WriteLog(LogMode.Debug, "returning error fail (Exception)");
+                        WriteLog(LogMode.DEBUG, "returning error fail (Exception)");
                         return;
                     }
                     sw1.Flush();

@@ -53,7 +53,7 @@ namespace TalnoNor
                     {
                         Console.WriteLine(Thread.CurrentThread.ManagedThreadId.ToString());
                         Console.WriteLine("new WinForm");
-                        SigningForm = new WinForm();
+                        SigningForm = new WinForm(JSON, System.Windows.Forms.Application.StartupPath);
 
                         SigningForm.Show();
                         Console.WriteLine("Show");
