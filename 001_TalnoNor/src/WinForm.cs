@@ -242,6 +242,40 @@ namespace TalnoNor
         }
 
 
+        // 回傳簽署結果：寫入 JSONString 與 JSONList（每段 4096 字元），並輸出 Data.txt 與 Size.txt（長度 + 1）
+        internal void WriteAnswer(object MaxPressure, string SignatureImage, string SignatureData)
+        {
+            SignatureBase64 = SignatureImage;
+            JSONString = new Newtonsoft.Json.Linq.JObject(
+                new Newtonsoft.Json.Linq.JProperty("MaxPressure", MaxPressure),
+                new Newtonsoft.Json.Linq.JProperty("SignatureImage", SignatureImage),
+                new Newtonsoft.Json.Linq.JProperty("SignatureData", SignatureData)).ToString(Newtonsoft.Json.Formatting.None);
+            for (int i = 0; i < JSONString.Length; i += 4096)
+            {
+                JSONList.Add(JSONString.Substring(i, Math.Min(4096, JSONString.Length - i)));
+            }
+            try
+            {
+                System.IO.File.WriteAllText(BelneTorPath + "\\Data.txt", JSONString + Environment.NewLine);
+                System.IO.File.WriteAllText(BelneTorPath + "\\Size.txt", (JSONString.Length + 1) + Environment.NewLine);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.ToString());
+            }
+            ReadyToClose = true;
+        }
+
+        // 簽署視窗已關閉：由 Program.Main 的 Application.Run 執行時關閉本表單以結束程式；ZalreVo.ShowForm 會自行關閉本表單
+        internal void SigningFormClosed()
+        {
+            WPFForm_State = false;
+            if (Application.MessageLoop)
+            {
+                BeginInvoke(new Action(CloseEverything));
+            }
+        }
+
         //關閉簽署表單，關閉視窗
         public void CloseSigningForm()
         {
