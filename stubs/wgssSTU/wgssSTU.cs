@@ -8,15 +8,9 @@ using System.IO;
 
 namespace wgssSTU
 {
+    /// <summary>One attached pad, handed to Tablet.Connect.</summary>
     public class UsbDevice
     {
-        public UsbDevice(string Path)
-        {
-            this.Path = Path;
-        }
-
-        /// <summary>Folder of the device in the USB device list.</summary>
-        public string Path { get; private set; }
     }
 
     public class UsbDevices : List<UsbDevice>
@@ -34,10 +28,10 @@ namespace wgssSTU
             }
             foreach (string device in Directory.GetDirectories(root))
             {
-                string vendor = System.IO.Path.Combine(device, "idVendor");
+                string vendor = Path.Combine(device, "idVendor");
                 if (File.Exists(vendor) && string.Compare(File.ReadAllText(vendor).Trim(), "056a", true) == 0)
                 {
-                    Add(new UsbDevice(device));
+                    Add(new UsbDevice());
                 }
             }
         }
