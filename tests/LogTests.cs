@@ -76,8 +76,8 @@ namespace TalnoNor.Tests
             string old = Aged(Path.Combine(folder, "old.log"), 10);
             string oldOther = Aged(Path.Combine(folder, "old.dat"), 10);
             string recent = Aged(Path.Combine(folder, "recent.log"), 2);
-            string oldBackup = Aged(Path.Combine(log.BackupDirectoryPath, "old_1..log"), 10);
-            string recentBackup = Aged(Path.Combine(log.BackupDirectoryPath, "recent_1..log"), 2);
+            string oldBackup = Aged(Path.Combine(log.BackupDirectoryPath, "old_1.log"), 10);
+            string recentBackup = Aged(Path.Combine(log.BackupDirectoryPath, "recent_1.log"), 2);
 
             Assert.Equal(0, log.Delete(0));
             Assert.True(File.Exists(old));
@@ -97,7 +97,7 @@ namespace TalnoNor.Tests
             string folder = NewFolder();
             WindowLog log = NewLog(folder);
             Directory.CreateDirectory(log.BackupDirectoryPath);
-            File.WriteAllText(Path.Combine(log.BackupDirectoryPath, "big_1..log"), "earlier");
+            File.WriteAllText(Path.Combine(log.BackupDirectoryPath, "big_1.log"), "earlier");
             File.WriteAllBytes(Path.Combine(folder, "big.log"), new byte[1024 * 1024]);
             File.WriteAllText(Path.Combine(folder, "small.log"), "x");
 
@@ -105,8 +105,32 @@ namespace TalnoNor.Tests
 
             Assert.False(File.Exists(Path.Combine(folder, "big.log")));
             Assert.True(File.Exists(Path.Combine(folder, "small.log")));
-            Assert.Equal(1024 * 1024, new FileInfo(Path.Combine(log.BackupDirectoryPath, "big_2..log")).Length);
-            Assert.Equal("earlier", File.ReadAllText(Path.Combine(log.BackupDirectoryPath, "big_1..log")));
+            Assert.Equal(1024 * 1024, new FileInfo(Path.Combine(log.BackupDirectoryPath, "big_2.log")).Length);
+            Assert.Equal("earlier", File.ReadAllText(Path.Combine(log.BackupDirectoryPath, "big_1.log")));
+        }
+
+        [Fact]
+        public void FailedBackupOfOversizedErrorLogEnds()
+        {
+            string folder = NewFolder();
+            WindowLog log = NewLog(folder);
+            log.MaxSize = 1;
+            // A file named LogBK keeps the backup folder from being made; an append-only folder
+            // keeps the oversized LogError.log from being deleted, even by root.
+            File.WriteAllText(log.BackupDirectoryPath, "not a folder");
+            string errorLog = Path.Combine(folder, "LogError.log");
+            File.WriteAllBytes(errorLog, new byte[1024 * 1024]);
+            System.Diagnostics.Process.Start("chattr", "+a " + folder).WaitForExit();
+            try
+            {
+                log.WriteLog(Mode.LogMode.ERROR, "LogError", "kept");
+            }
+            finally
+            {
+                System.Diagnostics.Process.Start("chattr", "-a " + folder).WaitForExit();
+            }
+
+            Assert.EndsWith("[ERROR]   kept", File.ReadAllText(errorLog).TrimEnd());
         }
 
         [Fact]

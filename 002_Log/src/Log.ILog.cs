@@ -198,9 +198,9 @@ namespace Log
                 {
                     if (CheckFileExtension(FilePath))
                     {
-                        DateTime CreateDT = File.GetCreationTime(FilePath);
-                        // Age uses creation time and whole days, so with FileKeepDay 7 a file
-                        // created 6 days 23 hours ago is kept.
+                        DateTime CreateDT = File.GetLastWriteTime(FilePath);
+                        // Age uses the last write time and whole days, so with FileKeepDay 7 a
+                        // file last written 6 days 23 hours ago is kept.
                         TimeSpan TSpan = DateTime.Now.Subtract(CreateDT);
                         if(TSpan.Days >= FileKeepDay)
                         {
@@ -289,13 +289,12 @@ namespace Log
                         __FI = new FileInfo(FilePath);
 
                         #region 轉換成 MB 單位大小
-                        // Converts megabytes to bytes, e.g. 5 becomes 5242880; this int overflows
-                        // once MaxSize reaches 2048.
-                        MaxSize = MaxSize * 1024 * 1024;
+                        // Converts megabytes to bytes, e.g. 5 becomes 5242880.
+                        long MaxBytes = (long)MaxSize * 1024 * 1024;
                         #endregion
 
                         #region 檔案大於限制switch備份資料夾
-                        if (__FI.Length >= MaxSize)
+                        if (__FI.Length >= MaxBytes)
                         {
                             try
                             {
@@ -309,11 +308,10 @@ namespace Log
 
                                 int __num = 1;
                                 // Finds the first free numbered name, e.g. App_20240101.log
-                                // becomes App_20240101_1..log, then _2..log, because Extension
-                                // keeps its leading dot.
+                                // becomes App_20240101_1.log, then _2.log.
                                 while (true)
                                 {
-                                    __BackupFile = string.Format("{0}_{1}.{2}", __FI.Name.Replace(__FI.Extension, ""), __num.ToString(), __FI.Extension);
+                                    __BackupFile = string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(__FI.Name), __num.ToString(), __FI.Extension);
                                     __BackupFile = Path.Combine(BackupDirectoryPath, __BackupFile);
 
                                     if (!File.Exists(__BackupFile))
@@ -346,9 +344,12 @@ namespace Log
             }
             catch (Exception e)
             {
-                // This writes through WriteLog, which calls Backup again, so errors here can
-                // recurse back into this method.
-                WriteLog(Mode.LogMode.ERROR, "LogError", "[Backup][" + e.ToString() + "]");
+                // This writes through WriteLog, which backs up LogError.log in turn; a failure
+                // there is not logged into LogError.log itself, which would recurse without end.
+                if (Path.GetFileNameWithoutExtension(FilePath) != "LogError")
+                {
+                    WriteLog(Mode.LogMode.ERROR, "LogError", "[Backup][" + e.ToString() + "]");
+                }
             }
 
             // Releases the FileInfo and forces a collection and finalizers before returning.
