@@ -195,9 +195,17 @@ namespace TalnoNor
                 {
                     Path = args[0];
                 }
-                foreach (string f in Directory.GetFileSystemEntries(Path))
+                try
                 {
-                    WriteLog(LogMode.DEBUG, "Contain File: " + f);
+                    foreach (string f in Directory.GetFileSystemEntries(Path))
+                    {
+                        WriteLog(LogMode.DEBUG, "Contain File: " + f);
+                    }
+                }
+                catch
+                {
+                    // The folder may be the very cause (missing or inaccessible); listing it is
+                    // only for the log.
                 }
                 WriteLog(LogMode.DEBUG, "Exception msg" + ex.ToString());
                 MessageBox.Show("資料傳輸有誤，請檢查網路連線。\nerror code: 5001 \n" + ex.ToString());
@@ -239,6 +247,10 @@ namespace TalnoNor
                 catch (TimeoutException tex)
                 {
                     MessageBox.Show("作業逾時");
+                }
+                catch (Exception wex)
+                {
+                    WriteLog(LogMode.DEBUG, "returning error msg fail (Exception) " + wex.Message);
                 }
             }
         }
