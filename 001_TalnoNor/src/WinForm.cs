@@ -206,9 +206,12 @@ namespace TalnoNor
             catch(Exception e)
             {
                 // Any exception above, including malformed JSON or a non-numeric field, lands
-                // here. It logs the raw input and leaves the form with no capture window open.
+                // here. It logs the raw input and answers "Error", as no capture window opens.
                 Program.WriteLog(Log.Mode.LogMode.INFO, "JSONString: \n" + JSONString);
                 Program.WriteLog(Log.Mode.LogMode.INFO, e.ToString());
+                BelneTorPath = currentPath;
+                WriteAnswer("Error", "Error", "Error");
+                Shown += (sender, args) => SigningFormClosed();
             }
 
         }
@@ -311,7 +314,7 @@ namespace TalnoNor
         {
 
             // Close on a form that was never created throws NullReferenceException. Each close is
-            // therefore wrapped on its own, so one missing window does not stop the other from
+            // therefore wrapped on its own, so one missing window does not stop the others from
             // closing.
             try
             {
@@ -329,9 +332,18 @@ namespace TalnoNor
             {
                 Console.WriteLine("WPFForm is already closed or not open");
             }
+            try
+            {
+                FullPageForm.Close();
+            }
+            catch
+            {
+                Console.WriteLine("FullPageForm is already closed or not open");
+            }
 
             STUForm = null;
             WPFForm = null;
+            FullPageForm = null;
             Console.WriteLine("Next commend: Close()!!");
             this.Show();
             this.Close(); 
