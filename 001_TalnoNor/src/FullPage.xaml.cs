@@ -166,12 +166,11 @@ namespace TalnoNor
 
         /// <summary>
         /// Widens the ink bounding box with every point of the new stroke, skipping points at or
-        /// beyond the image edges so the crop stays inside the page. Any stroke enables confirm,
-        /// even one whose points are all skipped.
+        /// beyond the image edges so the crop stays inside the page. Confirm is enabled once the
+        /// box holds a point inside the page; a stroke whose points are all skipped leaves it as is.
         /// </summary>
         private void ImageCanvas_StrokeCollected(object sender, InkCanvasStrokeCollectedEventArgs e)
         {
-            ConfirmButton.IsEnabled = true;
             for(int i = 0; i < e.Stroke.StylusPoints.Count; i ++)
             {
                 if(e.Stroke.StylusPoints[i].X > Image_Right)
@@ -215,6 +214,7 @@ namespace TalnoNor
                     }
                 }
             }
+            ConfirmButton.IsEnabled = Image_Left <= Image_Right && Image_Top <= Image_Bottom;
         }
 
         /// <summary>
@@ -346,6 +346,10 @@ namespace TalnoNor
             {
                 MessageBox.Show("作業逾時");
             }
+            catch (IOException ex)
+            {
+                MessageBox.Show(ex.ToString());
+            }
             Close();
         }
 
@@ -371,7 +375,7 @@ namespace TalnoNor
             Rect bounds = VisualTreeHelper.GetDescendantBounds(ImageCanvas);
             double dpi = 96d;
 
-            // If no ink point was in range the box is still inverted and these sizes go negative.
+            // Confirm is enabled only once an ink point was in range, so the box is not inverted.
             RenderTargetBitmap rtb = new RenderTargetBitmap((int)(Image_Right - Image_Left + ImageCanvas.DefaultDrawingAttributes.Width * 2), (int)(Image_Bottom - Image_Top + ImageCanvas.DefaultDrawingAttributes.Height * 2), dpi, dpi, System.Windows.Media.PixelFormats.Default);
             DrawingVisual dv = new DrawingVisual();
             using (DrawingContext dc = dv.RenderOpen())
