@@ -47,6 +47,7 @@ namespace TalnoNor
                 newWindowThread.Abort();
             }
             Console.WriteLine("IsAlive: " + (newWindowThread == null ? "NULL": newWindowThread.IsAlive.ToString()));
+            SigningForm = null;
                 newWindowThread = new Thread(() =>
                 {
                     try
@@ -73,10 +74,10 @@ namespace TalnoNor
                 newWindowThread.IsBackground = true;
                 newWindowThread.Start();
 
-            // The wait gives the thread time to assign SigningForm; reading it earlier could hit
-            // null or the previous form.
+            // SigningForm was cleared above, so the loop waits until the thread has assigned this
+            // call's form and it holds an answer.
             Thread.Sleep(2000);
-            while (newWindowThread.ThreadState == ThreadState.Running && SigningForm.SignatureBase64 == null)
+            while (newWindowThread.IsAlive && (SigningForm == null || SigningForm.SignatureBase64 == null))
             {
                 Thread.Sleep(500);
             }
