@@ -111,10 +111,10 @@ namespace Log
 
             if (!MyFilePath.EndsWith(tmpString))
             {
-                return MyFilePath = MyFilePath + tmpString + MyFileName;
+                return MyFilePath + tmpString + MyFileName;
             }
 
-            return MyFilePath = MyFilePath + MyFileName;
+            return MyFilePath + MyFileName;
         }
 
         /// <summary>Log 檔案保留天數
@@ -198,10 +198,10 @@ namespace Log
                 {
                     if (CheckFileExtension(FilePath))
                     {
-                        DateTime CreateDT = File.GetLastWriteTime(FilePath);
+                        DateTime LastWriteDT = File.GetLastWriteTime(FilePath);
                         // Age uses the last write time and whole days, so with FileKeepDay 7 a
                         // file last written 6 days 23 hours ago is kept.
-                        TimeSpan TSpan = DateTime.Now.Subtract(CreateDT);
+                        TimeSpan TSpan = DateTime.Now.Subtract(LastWriteDT);
                         if(TSpan.Days >= FileKeepDay)
                         {
                             File.Delete(FilePath);
@@ -273,10 +273,8 @@ namespace Log
         /// <returns>備份成功</returns>
         public bool Backup(string FilePath, int MaxSize)
         {
-#pragma warning disable 219
             // Declared outside the try so the cleanup after the catch can see it.
             FileInfo __FI = null;
-#pragma warning restore 219
 
             if (MaxSize <= 0) return false;
 
@@ -479,14 +477,12 @@ namespace Log
         /// <param name="Append"></param>
         public void WriteLog(Mode.LogMode MessageType, string AfterFileName, string Message, string DateTimeFormat, bool Append)
         {
-            int iMode = (int)MessageType;
-
             string sMSGType = "INFO ";
-            switch (iMode)
+            switch (MessageType)
             {
-                case 1: sMSGType = "INFO "; break;
-                case 2: sMSGType = "DEBUG"; break;
-                case 3: sMSGType = "ERROR"; break;
+                case Mode.LogMode.INFO: sMSGType = "INFO "; break;
+                case Mode.LogMode.DEBUG: sMSGType = "DEBUG"; break;
+                case Mode.LogMode.ERROR: sMSGType = "ERROR"; break;
             }
 
             #region 模式 Level
@@ -494,12 +490,12 @@ namespace Log
             // everything through.
             if (Level > 1)
             {
-                if (Level == 2 && iMode == 1)
+                if (Level == 2 && MessageType == Mode.LogMode.INFO)
                 {
                     return;
                 }
 
-                if (Level == 3 && iMode != 3)
+                if (Level == 3 && MessageType != Mode.LogMode.ERROR)
                 {
                     return;
                 }
@@ -556,7 +552,7 @@ namespace Log
                     #region 確定檔案被關閉
                     if (tmpToFile != null)
                     {
-                        ((IDisposable)tmpToFile).Dispose();
+                        tmpToFile.Dispose();
                     }
                     #endregion
                 }

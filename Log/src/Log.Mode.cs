@@ -2,8 +2,7 @@ namespace Log
 {
     #region LogMode
     /// <summary>
-    /// Values start at 1 so that the integer cast in WriteLog lines up with the Level scale: 1
-    /// info, 2 debug, 3 error.
+    /// Values start at 1 so that they line up with the Level scale: 1 info, 2 debug, 3 error.
     /// </summary>
     public class Mode
     {
