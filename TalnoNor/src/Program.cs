@@ -33,7 +33,7 @@ namespace TalnoNor
 
         protected void WriteLog(string Message)
         {
-            WriteLog((string)null, Message);
+            WriteLog(null, Message);
         }
 
         protected static void WriteLog(string FileName, string Message)
@@ -47,7 +47,7 @@ namespace TalnoNor
 
         public static void WriteLog(Log.Mode.LogMode Mode, string Message, int lineNumber = 0, string caller = null)
         {
-            WriteLog(Mode, (string)null, lineNumber.ToString() + " (" + caller + "), " + Message);
+            WriteLog(Mode, null, lineNumber.ToString() + " (" + caller + "), " + Message);
         }
 
         protected static void WriteLog(Log.Mode.LogMode Mode, string FileName, string Message)
@@ -72,7 +72,7 @@ namespace TalnoNor
                     Message = Message.Replace(SqlParamList[i].ParameterName, string.Format("'{0}'", SqlParamList[i].Value.ToString()));
                 }
             }
-            WriteLog(Mode, (string)null, Message);
+            WriteLog(Mode, null, Message);
         }
 
         [STAThread]
