@@ -54,7 +54,7 @@ namespace TalnoNor
             this.Controls.Add(this.label1);
             this.Name = "WinForm";
             this.Text = "WinForm";
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.WinForm_FormClosed);
             this.Shown += new System.EventHandler(this.WinForm_Shown);
             this.ResumeLayout(false);
             this.PerformLayout();

@@ -55,7 +55,7 @@ namespace TalnoNor
                 InitializeComponent();
                 var signjson = Newtonsoft.Json.Linq.JObject.Parse(JSONString);
                 Newtonsoft.Json.Linq.JToken JsonToken = null;
-                int timeint = 2;
+                int penwidth = 2;
                 string bandinstr = null;
 
 
@@ -101,7 +101,7 @@ namespace TalnoNor
                 server_timestamp = Convert.ToDouble((JsonToken = signjson.GetValue("TimeStamp")) == null ? "-1" : JsonToken.ToString());
                 Program.WriteLog(Log.Mode.LogMode.INFO, "timestamp: " + server_timestamp);
 
-                string FullScreenstr = (JsonToken = signjson.GetValue("isfullscreen")) == null ? "true" : signjson.GetValue("isfullscreen").ToString();
+                string FullScreenstr = (JsonToken = signjson.GetValue("isfullscreen")) == null ? "true" : JsonToken.ToString();
                 // Only the exact text "false" turns full screen off. A missing key or any other
                 // value keeps it on.
                 if (FullScreenstr.CompareTo("false") == 0)
@@ -113,7 +113,7 @@ namespace TalnoNor
                     FullScreen = true;
                 }
 
-                penColor = (JsonToken = signjson.GetValue("PenColor")) == null ? "#0000FF" : signjson.GetValue("PenColor").ToString();
+                penColor = (JsonToken = signjson.GetValue("PenColor")) == null ? "#0000FF" : JsonToken.ToString();
                 // A colour must be "#" followed by six characters. Any other length or prefix is
                 // replaced by blue "#0000FF" before parsing.
                 if (penColor.Length != 7 || penColor == null || !penColor.StartsWith("#"))
@@ -148,7 +148,7 @@ namespace TalnoNor
                     JsonToken = signjson.GetValue("description");
                     if (JsonToken != null)
                     {
-                        bandinstr = JsonToken.ToString().ToString();
+                        bandinstr = JsonToken.ToString();
                         Program.WriteLog(Log.Mode.LogMode.INFO, "Description base64: " + bandinstr);
                         // The description arrives as Base64 of UTF-8 text. A decoding failure only
                         // blanks it and does not stop the form from opening.
@@ -174,9 +174,9 @@ namespace TalnoNor
                 ReadyToClose = false;
 
 
-                if (timeint != 0)
+                if (penwidth != 0)
                 {
-                    PenWidth = timeint;
+                    PenWidth = penwidth;
                 }
 
                 // The device name must match exactly. A missing or unknown name opens the standard
@@ -216,7 +216,7 @@ namespace TalnoNor
 
         }
 
-        private void Form1_FormClosed(object sender, FormClosedEventArgs e)
+        private void WinForm_FormClosed(object sender, FormClosedEventArgs e)
         {
             Console.WriteLine("form close");
         }
