@@ -391,7 +391,6 @@ namespace TalnoNor
             using (var fs = new MemoryStream())
             {
                 pngEncoder.Save(fs);
-                Bitmap bmp = new Bitmap(fs);
                 MainForm.SignatureBase64 = Convert.ToBase64String(fs.ToArray());
             }
         }
@@ -431,16 +430,16 @@ namespace TalnoNor
             }
             // Splits the JSON into 4096-character chunks; a 10000-character string gives chunks of
             // 4096, 4096 and 1808.
-            int TempNum = 0, BlockSize = 4096;
+            int Offset = 0, BlockSize = 4096;
             while (true)
             {
-                if (TempNum + BlockSize >= MainForm.JSONString.Length)
+                if (Offset + BlockSize >= MainForm.JSONString.Length)
                 {
-                    MainForm.JSONList.Add(MainForm.JSONString.Substring(TempNum, MainForm.JSONString.Length - TempNum));
+                    MainForm.JSONList.Add(MainForm.JSONString.Substring(Offset, MainForm.JSONString.Length - Offset));
                     break;
                 }
-                MainForm.JSONList.Add(MainForm.JSONString.Substring(TempNum, BlockSize));
-                TempNum += BlockSize;
+                MainForm.JSONList.Add(MainForm.JSONString.Substring(Offset, BlockSize));
+                Offset += BlockSize;
             }
         }
     }
